@@ -1,0 +1,12 @@
+using System.Windows.Forms;
+
+namespace UpDateClass
+{
+    public partial class Userprogress : UserControl
+    {
+        public Userprogress()
+        {
+            InitializeComponent();
+        }
+    }
+}
