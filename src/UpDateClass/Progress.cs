@@ -1,0 +1,12 @@
+using System.Windows.Forms;
+
+namespace UpDateClass
+{
+    public partial class Progress : Form
+    {
+        public Progress()
+        {
+            InitializeComponent();
+        }
+    }
+}
