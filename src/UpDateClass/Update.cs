@@ -327,7 +327,7 @@ namespace UpDateClass
         /// </summary>
         private static string ResolveInside(string basePath, string relative)
         {
-            string root = Path.GetFullPath(basePath).TrimEnd('\\', '/') + "\\";
+            string root = Path.GetFullPath(basePath).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
             string full = Path.GetFullPath(root + relative);
             if (!full.StartsWith(root, StringComparison.OrdinalIgnoreCase))
                 throw new InvalidOperationException("更新文件路径无效：" + relative);
