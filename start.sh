@@ -8,7 +8,7 @@ cp stubs/UpSelf/bin/Debug/net48/UpSelf.exe "$out"/
 mkdir -p updates
 mono stubs/UpdateServer/bin/Debug/net48/UpdateServer.exe http://localhost:8080/ updates &
 server=$!
-sleep 1
+for i in $(seq 50); do (echo > /dev/tcp/localhost/8080) 2>/dev/null && break; sleep 0.2; done
 (cd "$out" && MONO_IOMAP=all mono upgrade.exe "$@")
 echo "退出码：$?"
 kill $server

@@ -88,7 +88,8 @@ public class UpgradeTests : IDisposable
         Serve();
 
         Assert.Equal(2, Run("/u"));
-        Assert.True(Eventually(() => Read("upSelfdaily.xml").Contains("dateTime=\"2026-3-4\"")));
+        Assert.True(Eventually(() => !Directory.Exists(Path.Combine(app, "temprar"))));
+        Assert.Contains("dateTime=\"2026-3-4\"", Read("upSelfdaily.xml"));
         Assert.Equal("自身", Read("lib/self.dll"));
     }
 
