@@ -293,15 +293,15 @@ namespace UpDateClass
 
             byte[] way = lorvavia.UpDataSelfFile2(ref uptime, ReadConfig());
             
-            int x = way.Length;
             if (way != null)
             {
+                int x = way.Length;
                 XmlElement xe = xmlDoc.CreateElement("UpDate");
                 xe.SetAttribute("dateTime", uptime);
 
                 int j = xroot.ChildNodes.Count;
                 Directory.CreateDirectory(selfPath + "\\temprar");
-                FileStream fs = new FileStream(selfPath + "\\temprar" + "\\upda.rar", FileMode.OpenOrCreate, FileAccess.Write);
+                FileStream fs = new FileStream(selfPath + "\\temprar" + "\\upda.rar", FileMode.Create, FileAccess.Write);
                 fs.Write(way, 0, x);
                 fs.Close();
                 Directory.CreateDirectory(selfPath + "\\temp");
@@ -317,7 +317,7 @@ namespace UpDateClass
             //3.调用自升级执行程序
             ProcessStartInfo info = new ProcessStartInfo();
             info.FileName = "UpSelf.exe";
-            info.Arguments = "\"" + uptime + "\"" + "  " + "\"" + selfPath+"temp"+"\\up.xml"+"\""+"  "+"\""+selfPath+"\""; ;
+            info.Arguments = "\"" + uptime + "\"" + "  " + "\"" + selfPath+"\\temp"+"\\up.xml"+"\""+"  "+"\""+selfPath+"\""; ;
             info.WorkingDirectory = Application.StartupPath;
             Process.Start(info);
         }

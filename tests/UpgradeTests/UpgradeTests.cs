@@ -86,6 +86,10 @@ public class UpgradeTests : IDisposable
     {
         Package("self", "2026-3-4", ("lib", "self.dll", "自身"));
         Serve();
+        // 上次留下的更大的旧包不应残留在新包之后
+        Directory.CreateDirectory(Path.Combine(app, "temprar"));
+        using (ZipArchive old = ZipFile.Open(Path.Combine(app, "temprar", "upda.rar"), ZipArchiveMode.Create))
+        using (var writer = new StreamWriter(old.CreateEntry("old", CompressionLevel.NoCompression).Open())) writer.Write(new string('旧', 5000));
 
         Assert.Equal(2, Run("/u"));
         Assert.True(Eventually(() => !Directory.Exists(Path.Combine(app, "temprar"))));
