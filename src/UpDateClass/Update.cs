@@ -30,7 +30,7 @@ namespace UpDateClass
             string dailyPath = Path.GetFullPath(Path.Combine(appPath,Settings.Default.DailyPath));
             string selfPath = Path.GetFullPath(Path.Combine(appPath,Settings.Default.ProgressPath));
             string argument = ReadConfig();
-            UpDateClass.localhost.Service svzprog = new localhost.Service();
+            UpDateClass.localhost.Service service = new localhost.Service();
 //读取升级信息
             
             WebClient Web_Client = new WebClient();         
@@ -62,7 +62,7 @@ namespace UpDateClass
               "  </soap:Body>\r\n" +
               "</soap:Envelope>";
 
-            HttpWebRequest webRQ = (HttpWebRequest)WebRequest.Create(svzprog.Url);
+            HttpWebRequest webRQ = (HttpWebRequest)WebRequest.Create(service.Url);
             webRQ.ContentType = "text/xml; charset=utf-8";
             webRQ.Method = "POST";
             webRQ.Accept = "text/xml";
@@ -231,8 +231,8 @@ namespace UpDateClass
             }
             try
             {
-                UpDateClass.localhost.Service lorvavia = new localhost.Service();
-                bool result = lorvavia.SelectFile2(args,uptime);
+                UpDateClass.localhost.Service service = new localhost.Service();
+                bool result = service.SelectFile2(args,uptime);
                 flag = result;
             }
             catch
@@ -266,8 +266,8 @@ namespace UpDateClass
             }
             try
             {
-                UpDateClass.localhost.Service lorvavia = new localhost.Service();
-                bool result = lorvavia.SelectSelfFile2(uptime, args);
+                UpDateClass.localhost.Service service = new localhost.Service();
+                bool result = service.SelectSelfFile2(uptime, args);
                 flag = result;
             }
             catch
@@ -285,24 +285,24 @@ namespace UpDateClass
             string appPath = Application.StartupPath;
             string dailyPath = Path.GetFullPath(Path.Combine(appPath, Settings.Default.DailyPath));
             string selfPath = Path.GetFullPath(Path.Combine(appPath, Settings.Default.ProgressPath));
-            localhost.Service lorvavia = new localhost.Service();
+            localhost.Service service = new localhost.Service();
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.Load(dailyPath);
             XmlNode xroot = xmlDoc.SelectSingleNode("UpDaily");
             XmlNode xmlnode = xroot.LastChild;
 
-            byte[] way = lorvavia.UpDataSelfFile2(ref uptime, ReadConfig());
+            byte[] package = service.UpDataSelfFile2(ref uptime, ReadConfig());
             
-            if (way != null)
+            if (package != null)
             {
-                int x = way.Length;
+                int x = package.Length;
                 XmlElement xe = xmlDoc.CreateElement("UpDate");
                 xe.SetAttribute("dateTime", uptime);
 
                 int j = xroot.ChildNodes.Count;
                 Directory.CreateDirectory(selfPath + "\\temprar");
                 FileStream fs = new FileStream(selfPath + "\\temprar" + "\\upda.rar", FileMode.Create, FileAccess.Write);
-                fs.Write(way, 0, x);
+                fs.Write(package, 0, x);
                 fs.Close();
                 Directory.CreateDirectory(selfPath + "\\temp");
                 ZipClass.Zip.UnZip(selfPath + "\\temprar" + "\\upda.rar", selfPath + "\\temp");

@@ -18,7 +18,7 @@ namespace WindowsApplication1
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            string nbostr = "";
+            string uptime = "";
             string path1 = Application.StartupPath;
             string filepath=Path.Combine(path1,"upselftxt.txt");
             if (File.Exists(filepath))
@@ -51,16 +51,16 @@ namespace WindowsApplication1
             if (hash.ContainsKey("/u"))
             {
                 //1.判断自身更新是否满足
-                if (UpDateClass.Update.VifUpSelfDate(ref nbostr))
+                if (UpDateClass.Update.VifUpSelfDate(ref uptime))
                 {
                     //自身更新
-                    UpDateClass.Update.UpSelfDate(nbostr);
+                    UpDateClass.Update.UpSelfDate(uptime);
                     return 2;
 
                 }
                 else
                 {
-                    bool flag = UpDateClass.Update.VifUpDate(ref nbostr);
+                    bool flag = UpDateClass.Update.VifUpDate(ref uptime);
                     if (flag)
                     {
                         if (hash.ContainsKey("/r"))
@@ -93,7 +93,7 @@ namespace WindowsApplication1
                                 }
                             }
                         }
-                        string updatereslt1 = UpDateClass.Update.UpDateProg(nbostr);
+                        string updatereslt1 = UpDateClass.Update.UpDateProg(uptime);
                         if (updatereslt1 != null)
                         {
                             if (hash.ContainsKey("/r"))
@@ -116,8 +116,8 @@ namespace WindowsApplication1
             else
             {
 
-                bool flag1 = UpDateClass.Update.VifUpDate(ref nbostr);
-                bool flag2 = UpDateClass.Update.VifUpSelfDate(ref nbostr);
+                bool flag1 = UpDateClass.Update.VifUpDate(ref uptime);
+                bool flag2 = UpDateClass.Update.VifUpSelfDate(ref uptime);
                 if (flag1 == true || flag2 == true)
                 {
                     return 1;
