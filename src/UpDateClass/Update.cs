@@ -379,7 +379,7 @@ namespace UpDateClass
             string appPath = Application.StartupPath;
             string configPath = Path.Combine(appPath, "upgrade.exe.config");
             string filepath=Path.Combine(appPath,"upselftxt.txt");
-            string localhost = File.ReadAllText(filepath);
+            string progressName = File.ReadAllText(filepath);
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.Load(configPath);
             //修改上传服务器地址
@@ -405,7 +405,7 @@ namespace UpDateClass
             {
                 XmlNode xclone = xnodeset.LastChild.Clone();
                 xclone.Attributes["name"].Value = "ProgressName";
-                xclone.ChildNodes[0].InnerText = localhost;
+                xclone.ChildNodes[0].InnerText = progressName;
                 xnodeset.AppendChild(xclone);
             }
             if (File.Exists(filepath))
@@ -423,13 +423,13 @@ namespace UpDateClass
             }
            
         }
-        public static void ReplaceSelf(string upself1)
+        public static void ReplaceSelf(string upSelfRep)
         {
             string path = Application.StartupPath;
             string upself = Path.Combine(path, "UpSelf.exe");
             File.Delete(upself);
-            File.Copy( upself1,upself );
-            File.Delete(upself1);
+            File.Copy( upSelfRep,upself );
+            File.Delete(upSelfRep);
         }
 
     }
