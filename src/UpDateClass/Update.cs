@@ -33,7 +33,6 @@ namespace UpDateClass
             UpDateClass.localhost.Service service = new localhost.Service();
 //读取升级信息
             
-            WebClient Web_Client = new WebClient();         
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.Load(dailyPath);
             XmlNode xroot = xmlDoc.SelectSingleNode("UpDaily");
@@ -232,8 +231,7 @@ namespace UpDateClass
             try
             {
                 UpDateClass.localhost.Service service = new localhost.Service();
-                bool result = service.SelectFile2(args,uptime);
-                flag = result;
+                flag = service.SelectFile2(args,uptime);
             }
             catch
             {
@@ -267,8 +265,7 @@ namespace UpDateClass
             try
             {
                 UpDateClass.localhost.Service service = new localhost.Service();
-                bool result = service.SelectSelfFile2(uptime, args);
-                flag = result;
+                flag = service.SelectSelfFile2(uptime, args);
             }
             catch
             {
@@ -295,14 +292,13 @@ namespace UpDateClass
             
             if (package != null)
             {
-                int x = package.Length;
                 XmlElement xe = xmlDoc.CreateElement("UpDate");
                 xe.SetAttribute("dateTime", uptime);
 
                 int j = xroot.ChildNodes.Count;
                 Directory.CreateDirectory(selfPath + "\\temprar");
                 FileStream fs = new FileStream(selfPath + "\\temprar" + "\\upda.rar", FileMode.Create, FileAccess.Write);
-                fs.Write(package, 0, x);
+                fs.Write(package, 0, package.Length);
                 fs.Close();
                 Directory.CreateDirectory(selfPath + "\\temp");
                 ZipClass.Zip.UnZip(selfPath + "\\temprar" + "\\upda.rar", selfPath + "\\temp");
@@ -317,7 +313,7 @@ namespace UpDateClass
             //3.调用自升级执行程序
             ProcessStartInfo info = new ProcessStartInfo();
             info.FileName = "UpSelf.exe";
-            info.Arguments = "\"" + uptime + "\"" + "  " + "\"" + selfPath+"\\temp"+"\\up.xml"+"\""+"  "+"\""+selfPath+"\""; ;
+            info.Arguments = "\"" + uptime + "\"" + "  " + "\"" + selfPath+"\\temp"+"\\up.xml"+"\""+"  "+"\""+selfPath+"\"";
             info.WorkingDirectory = Application.StartupPath;
             Process.Start(info);
         }
